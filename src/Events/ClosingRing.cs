@@ -55,8 +55,8 @@ namespace RoundEvents.Events
 
         protected override void OnStop()
         {
-            if (line != null) Destroy(line.gameObject);
-            if (haze != null) Destroy(haze.gameObject);
+            if (line != null) Object.Destroy(line.gameObject);
+            if (haze != null) Object.Destroy(haze.gameObject);
         }
 
         public override Vector2 Center => center;

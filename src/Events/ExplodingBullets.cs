@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RoundEvents.RoundEventManager.Base;
-using RoundEvents.RoundEventManager.Core;
 using UnityEngine;
 
 namespace RoundEvents.Events

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using RoundEvents.RoundEventManager.Base;
-using RoundEvents.RoundEventManager.Core;
 using UnityEngine;
 
 namespace RoundEvents.Events

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using HarmonyLib;
-using RoundEvents.RoundEventManager.Base;
-using RoundEvents.RoundEventManager.Core;
 using TMPro;
 using UnityEngine;
 

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using RoundEvents.RoundEventManager.Base;
-using RoundEvents.RoundEventManager.Core;
 using TMPro;
 using UnboundLib;
 using UnboundLib.Networking;
