@@ -74,7 +74,6 @@ namespace UnityEngine
             return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
         }
 
-        public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
     }
 
     public struct Color32
@@ -118,6 +117,5 @@ namespace UnityEngine
         public static float value => (float)rng.NextDouble();
         /// <summary>The top bound is left out.</summary>
         public static int Range(int min, int max) => max > min ? rng.Next(min, max) : min;
-        public static float Range(float min, float max) => min + (max - min) * value;
     }
 }

@@ -18,15 +18,13 @@ namespace BepInEx
     {
         public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
-        public BepInPlugin(string guid, string name, string version) { GUID = guid; Name = name; Version = version; }
+        public BepInPlugin(string guid, string name, string version) { GUID = guid; Name = name; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInDependency : Attribute
     {
-        public string DependencyGUID { get; }
-        public BepInDependency(string guid) { DependencyGUID = guid; }
+        public BepInDependency(string guid) { }
     }
 
     public static class Paths
@@ -54,10 +52,10 @@ namespace BepInEx.Logging
     /// <summary>Prints each line to standard output with its level and source.</summary>
     public class ManualLogSource
     {
-        public string SourceName { get; }
-        public ManualLogSource(string sourceName) { SourceName = sourceName; }
-        public void LogInfo(object data) => Console.WriteLine($"[Info   :{SourceName}] {data}");
-        public void LogWarning(object data) => Console.WriteLine($"[Warning:{SourceName}] {data}");
+        readonly string source;
+        public ManualLogSource(string sourceName) { source = sourceName; }
+        public void LogInfo(object data) => Console.WriteLine($"[Info   :{source}] {data}");
+        public void LogWarning(object data) => Console.WriteLine($"[Warning:{source}] {data}");
     }
 }
 
