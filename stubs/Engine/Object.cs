@@ -11,7 +11,8 @@ namespace UnityEngine
 {
     public class Object
     {
-        // Every live object, in creation order, so that finds walk them in a stable order.
+        // Every live object, in creation order, so that finds walk them in a stable order. A
+        // destroyed object leaves this list, and a destroyed component its object's list.
         internal static readonly List<Object> live = new List<Object>();
         static readonly List<Object> doomed = new List<Object>();
         internal bool destroyed;
@@ -44,7 +45,7 @@ namespace UnityEngine
 
         /// <summary>Live components on active objects.</summary>
         public static T[] FindObjectsOfType<T>() where T : Object
-            => live.OfType<T>().Where(o => !o.destroyed && (!(o is Component c) || c.gameObject.activeInHierarchy)).ToArray();
+            => live.OfType<T>().Where(o => !(o is Component c) || c.gameObject.activeInHierarchy).ToArray();
 
         internal static void FlushDestroyed()
         {
@@ -69,7 +70,7 @@ namespace UnityEngine
     public static class Resources
     {
         /// <summary>Every live object of the type, inactive ones and assets included.</summary>
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.live.OfType<T>().Where(o => !o.destroyed).ToArray();
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.live.OfType<T>().ToArray();
     }
 
     public class GameObject : Object
@@ -107,7 +108,7 @@ namespace UnityEngine
             components.Add(c);
         }
 
-        public T GetComponent<T>() => components.Where(c => !c.destroyed).OfType<T>().FirstOrDefault();
+        public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>(false).FirstOrDefault();
 
@@ -120,8 +121,8 @@ namespace UnityEngine
 
         static void Collect<T>(Transform t, bool includeInactive, List<T> found)
         {
-            if (t.destroyed || !includeInactive && !t.gameObject.activeInHierarchy) return;
-            found.AddRange(t.gameObject.components.Where(c => !c.destroyed).OfType<T>());
+            if (!includeInactive && !t.gameObject.activeInHierarchy) return;
+            found.AddRange(t.gameObject.components.OfType<T>());
             foreach (var child in t.children.ToArray()) Collect(child, includeInactive, found);
         }
 
