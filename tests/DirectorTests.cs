@@ -45,6 +45,13 @@ public class DirectorTests
         Assert.Null(Director.Current);
         Assert.False(ev.Running);
         Assert.False(Banner.Showing);
+
+        // The end of the game stops it too.
+        Director.Force("vampire");
+        Game.Point();
+        GameModeManager.TriggerHook(GameModeHooks.HookGameEnd);
+        Assert.Null(Director.Current);
+        Assert.False(ev.Running);
     }
 
     [Fact]
@@ -105,10 +112,24 @@ public class DirectorTests
     {
         Game.Fresh();
         Director.Force("nothing-by-this-name");
-        Game.Point();
+        Assert.Contains("no event this fight (quiet streak 4)", Game.Capture(Game.Point));
         Assert.Null(Director.Current);
         NetworkingManager.RPC(typeof(Director), nameof(Director.RPCA_Event), 2, 7);
         Assert.Equal("oneshot", Director.Current.Id);
+    }
+
+    [Fact]
+    public void AnIdOutsideTheListDropsThePendingEvent()
+    {
+        Game.Fresh();
+        Director.Force("vampire");
+        GameModeManager.TriggerHook(GameModeHooks.HookPointStart);
+        Assert.True(Banner.Showing);
+        NetworkingManager.RPC(typeof(Director), nameof(Director.RPCA_Event), Director.All.Count, 7);
+        GameModeManager.TriggerHook(GameModeHooks.HookBattleStart);
+        Engine.Frame(1f / 60f);
+        Assert.Null(Director.Current);
+        Assert.False(Banner.Showing);
     }
 
     [Fact]
@@ -132,8 +153,31 @@ public class DirectorTests
             Assert.Contains("[events] Faulty stopped after an error", log);
             Assert.Null(Director.Current);
             Assert.Equal(2, faulty.Stops);
+            // A second End does not stop it again.
+            faulty.End();
+            Assert.Equal(2, faulty.Stops);
         }
         finally { Director.All.Remove(faulty); }
+    }
+
+    [Fact]
+    public void DamageHooksRewriteTheHitAndSeeOnlyThoseThatLand()
+    {
+        Game.Fresh();
+        var landed = new List<(Player, float)>();
+        try
+        {
+            Hooks.BeforeDamage = (victim, attacker, dmg) => dmg * 0.5f;
+            Hooks.AfterDamage = (victim, attacker, dmg) => landed.Add((victim, Hooks.HealthBefore));
+            var target = Game.P(1).data.healthHandler;
+            target.DoDamage(new Vector2(0f, 40f), Vector2.zero, Game.P(0));
+            Assert.Equal(80f, Game.P(1).data.health);
+            Hooks.BeforeDamage = (victim, attacker, dmg) => Vector2.zero;
+            target.DoDamage(new Vector2(0f, 40f), Vector2.zero, Game.P(0));
+            Assert.Equal(80f, Game.P(1).data.health);
+            Assert.Equal(new[] { (Game.P(1), 100f) }, landed);
+        }
+        finally { Hooks.Clear(); }
     }
 
     [Fact]

@@ -31,14 +31,38 @@ public class EventTests
     }
 
     [Fact]
+    public void HotPotatoPassesOnlyFromTheHolderAndNotStraightBack()
+    {
+        var ev = Game.Start("hotpotato");
+        Run(2f);
+        int h = ev.Holder, a = (h + 1) % 3, b = (h + 2) % 3;
+        void Hit(int from, int to) => P(to).data.healthHandler.DoDamage(new Vector2(0f, 5f), Vector2.zero, P(from));
+        Hit(a, b);
+        Hit(h, h);
+        Assert.Equal(h, ev.Holder);
+        Hit(h, a);
+        Hit(a, h);
+        Assert.Equal(a, ev.Holder);
+        Run(0.35f);
+        Hit(a, h);
+        Assert.Equal(h, ev.Holder);
+        Game.End();
+    }
+
+    [Fact]
     public void MusicalChairsSwapsEveryoneOntoAnotherSpot()
     {
         Game.Start("musicalchairs");
         var before = Enumerable.Range(0, 3).Select(i => P(i).transform.position.x).ToArray();
-        Run(8.1f);
+        Run(6f);
+        var warn = Object.FindObjectsOfType<TextMeshProUGUI>().Single(t => t.text == "SWAP IN 2");
+        Run(2.1f);
         var after = Enumerable.Range(0, 3).Select(i => P(i).transform.position.x).ToArray();
         Assert.All(Enumerable.Range(0, 3), i => Assert.True(Mathf.Abs(after[i] - before[i]) > 1f));
         Assert.Equal(before.OrderBy(x => x), after.OrderBy(x => x).Select(x => (float)System.Math.Round(x)));
+        Game.End();
+        Engine.Frame(1f / 60f);
+        Assert.True(warn == null);
     }
 
     [Fact]
@@ -56,6 +80,17 @@ public class EventTests
         Game.End();
         Assert.Equal((3, 0f), (ammo.maxAmmo, ammo.reloadTimeAdd));
         Assert.Equal(3, Enumerable.Range(0, 4).Count(_ => GunOf(0).Attack(0f, true, 1f, 1f, true)));
+    }
+
+    [Fact]
+    public void OneShotLeavesSelfHitsAndHitsWithoutAnAttackerAlone()
+    {
+        Game.Start("oneshot");
+        var own = P(0).data.healthHandler;
+        own.DoDamage(new Vector2(0f, 20f), Vector2.zero, null);
+        own.DoDamage(new Vector2(0f, 20f), Vector2.zero, P(0));
+        Assert.Equal(60f, P(0).data.health);
+        Game.End();
     }
 
     [Fact]
@@ -185,11 +220,16 @@ public class EventTests
     public void RedLightZapsOnlyThoseWhoMoveOnRed()
     {
         var ev = Game.Start("redlight");
+        P(0).data.input.direction = new Vector3(1f, 0f, 0f);
         for (int i = 0; i < 12 * 60 && ev.Phase != "red"; i++) Engine.Frame(1f / 60f);
         Assert.Equal("red", ev.Phase);
-        P(0).data.input.direction = new Vector3(1f, 0f, 0f);
-        Run(0.5f);
-        Assert.InRange(P(0).data.health, 70f, 85f);
+        // Nothing on green or yellow, nor in the grace; then the first chunk, then a tick each 0.1 s.
+        Run(0.1f);
+        Assert.Equal(100f, P(0).data.health);
+        Run(0.1f);
+        Assert.Equal(90f, P(0).data.health, 3);
+        Run(0.1f);
+        Assert.Equal(86f, P(0).data.health, 3);
         Assert.Equal(100f, P(1).data.health);
         Game.End();
         Engine.Frame(1f / 60f);
@@ -218,6 +258,9 @@ public class EventTests
         Assert.True(Util.GetVel(P(0)).y > 30f);
         Assert.True(Util.GetVel(P(1)).y < 0f);
         Game.End();
+        GameScene.Respawn();
+        Engine.Frame(1f / 60f);
+        Assert.True(Util.GetVel(P(0)).y <= 0f);
     }
 
     [Fact]
@@ -231,6 +274,18 @@ public class EventTests
         Assert.Equal(75f, P(0).data.health);
         Game.End();
         Assert.Equal(0, GunOf(1).reflects);
+    }
+
+    [Fact]
+    public void BouncyBulletsLeaveAGunNearEndlessBouncesAlone()
+    {
+        Game.Fresh();
+        GunOf(0).reflects = int.MaxValue - 2;
+        Director.Force("bouncy");
+        Game.Point();
+        Assert.Equal((int.MaxValue - 2, 5), (GunOf(0).reflects, GunOf(1).reflects));
+        Game.End();
+        Assert.Equal((int.MaxValue - 2, 0), (GunOf(0).reflects, GunOf(1).reflects));
     }
 
     [Fact]

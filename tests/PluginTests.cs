@@ -64,7 +64,7 @@ public class PluginTests
     {
         Game.Fresh();
         File.WriteAllLines(Game.DevFile, new[] { "list", "odds", "now vampire", "check", "stop", "give 0 explosive bullet", "give 7 Explosive Bullet",
-            "layers", "force TELEFRAG", "dance", "force" });
+            "layers", "dance", "force" });
         var log = Game.Capture(() => Engine.Run(1.1f));
 
         Assert.Contains("[events] hotpotato, musicalchairs, oneshot, payback, vampire, gravityflip", log);
@@ -78,10 +78,13 @@ public class PluginTests
         Assert.Contains("[events] give: no card 'Explosive Bullet' or no player 7", log);
         Assert.Contains("[events] layers: Default(0), Background(1), MapParticle(2), Front(3)", log);
         Assert.Contains("[events]   MapParticle/0 SpriteRenderer root=Map x1", log);
-        Assert.Contains("[events] next fight forced: TELEFRAG", log);
         Assert.Contains("[Warning:Round Events] [events] command: Index was outside the bounds of the array.", log);
         Assert.Contains("[events] unknown command", log);
         Assert.Equal("", File.ReadAllText(Game.DevFile));
+
+        // After an error the file is still read.
+        File.WriteAllLines(Game.DevFile, new[] { "force TELEFRAG" });
+        Assert.Contains("[events] next fight forced: TELEFRAG", Game.Capture(() => Engine.Run(0.6f)));
 
         // The forced id matches whatever its case.
         Game.Point();
