@@ -212,6 +212,12 @@ public class EventTests
         Game.Shoot(0, new Vector2(1f, -1f).normalized);
         Run(0.2f);
         Assert.Equal(-11f, P(0).transform.position.x, 1);
+
+        // A hit on a player puts the shooter beside that body, on the side the shot came from.
+        P(2).transform.position = new Vector3(-20f, P(0).transform.position.y, 0f);
+        Game.Shoot(2, Game.Aim(2, 0));
+        Run(0.2f);
+        Assert.Equal(-13.5f, P(2).transform.position.x, 1);
         Game.End();
         Assert.Null(Hooks.BulletHit);
     }

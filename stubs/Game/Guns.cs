@@ -127,9 +127,13 @@ public class ProjectileHit : MonoBehaviour
         Vector2 point = to;
         foreach (var p in PlayerManager.instance.players.Where(p => p != ownPlayer && !p.data.dead))
         {
-            Vector2 at = p.transform.position;
-            float t = Mathf.Clamp(Vector2.Dot(at - from, dir), 0f, length);
-            if (t < near && Vector2.Distance(from + dir * t, at) <= 1f) { target = p; near = t; point = from + dir * t; }
+            // Where the path first comes within the body's radius of the centre: its start when
+            // it starts inside, else the nearer crossing of the unit circle round the centre.
+            Vector2 f = from - (Vector2)p.transform.position;
+            float b = Vector2.Dot(f, dir), c = Vector2.Dot(f, f) - 1f, room = b * b - c;
+            if (c > 0f && (b > 0f || room < 0f)) continue;
+            float t = c <= 0f ? 0f : -b - Mathf.Sqrt(room);
+            if (t < near) { target = p; near = t; point = from + dir * t; }
         }
 
         var wall = Physics2D.Raycast(from, dir, length, LayerMask.GetMask("Default"));
