@@ -1,5 +1,5 @@
 // Stand-in for the engine's value types and maths (UnityEngine): vectors, colours, rects,
-// Mathf and a seedable Random.
+// Mathf and Random.
 using System;
 
 namespace UnityEngine
@@ -111,8 +111,7 @@ namespace UnityEngine
 
     public static class Random
     {
-        static System.Random rng = new System.Random();
-        public static void InitState(int seed) => rng = new System.Random(seed);
+        static readonly System.Random rng = new System.Random();
         /// <summary>From 0 to 1.</summary>
         public static float value => (float)rng.NextDouble();
         /// <summary>The top bound is left out.</summary>
