@@ -126,7 +126,7 @@ namespace RoundEvents
             static void Give(string[] a)
             {
                 // The card name is everything after the player index, so names with spaces work.
-                string name = string.Join(" ", System.Linq.Enumerable.Skip(a, 2));
+                string name = string.Join(" ", a.Skip(2));
                 var card = CardManager.cards.Values.Select(c => c.cardInfo).FirstOrDefault(c => c != null && string.Equals(c.cardName, name, System.StringComparison.OrdinalIgnoreCase));
                 // The index is a position in Util.Players; one out of range gives null. Text that
                 // is not a number throws and is logged by Poll.
@@ -168,23 +168,23 @@ namespace RoundEvents
                             case "stop": Director.StopCurrent(); break;
                             case "give": Give(a); break;
                             case "check":
-                                var fAim = HarmonyLib.AccessTools.Field(typeof(Gun), "forceShootDir");
+                                var shootDir = AccessTools.Field(typeof(Gun), "forceShootDir");
                                 foreach (var p in Util.Players)
                                 {
                                     var gun = p.data.weaponHandler?.gun;
                                     var ammo = gun?.GetComponentInChildren<GunAmmo>();
                                     // The bool cast uses Unity's null check, so a destroyed gun
                                     // shows as missing.
-                                    Plugin.Log.LogInfo($"[events] check p{p.playerID}: aim={((bool)gun ? fAim.GetValue(gun) : null)} bounces={gun?.reflects} knock={gun?.knockback} atkspd={gun?.attackSpeed} move={p.data.stats?.movementSpeed} ghost={gun?.ignoreWalls} spawns={gun?.objectsToSpawn?.Length} maxAmmo={ammo?.maxAmmo} reloadAdd={ammo?.reloadTimeAdd} gravity={p.GetComponent<Gravity>()?.gravityForce} event={(Director.Current?.Id ?? "none")}");
+                                    Plugin.Log.LogInfo($"[events] check p{p.playerID}: aim={((bool)gun ? shootDir.GetValue(gun) : null)} bounces={gun?.reflects} knock={gun?.knockback} atkspd={gun?.attackSpeed} move={p.data.stats?.movementSpeed} ghost={gun?.ignoreWalls} spawns={gun?.objectsToSpawn?.Length} maxAmmo={ammo?.maxAmmo} reloadAdd={ammo?.reloadTimeAdd} gravity={p.GetComponent<Gravity>()?.gravityForce} event={(Director.Current?.Id ?? "none")}");
                                 }
                                 break;
                             // Which sorting layer each common kind of renderer is on.
                             case "layers":
-                                Plugin.Log.LogInfo("[events] layers: " + string.Join(", ", UnityEngine.SortingLayer.layers.Select(l => $"{l.name}({l.value})")));
+                                Plugin.Log.LogInfo("[events] layers: " + string.Join(", ", SortingLayer.layers.Select(l => $"{l.name}({l.value})")));
                                 // Only the first 60 groups, ordered by sorting order, are logged.
                                 foreach (var g in Object.FindObjectsOfType<Renderer>()
                                     .Where(r => r.enabled && r.gameObject.activeInHierarchy)
-                                    .GroupBy(r => (layer: UnityEngine.SortingLayer.IDToName(r.sortingLayerID), order: r.sortingOrder, type: r.GetType().Name, root: r.transform.root.name))
+                                    .GroupBy(r => (layer: SortingLayer.IDToName(r.sortingLayerID), order: r.sortingOrder, type: r.GetType().Name, root: r.transform.root.name))
                                     .OrderBy(g => g.Key.order).Take(60))
                                     Plugin.Log.LogInfo($"[events]   {g.Key.layer}/{g.Key.order} {g.Key.type} root={g.Key.root} x{g.Count()} z={g.Average(r => r.transform.position.z):0.##} mat={g.First().sharedMaterial?.shader?.name}");
                                 break;
