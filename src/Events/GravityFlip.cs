@@ -25,7 +25,7 @@ namespace RoundEvents.Events
         private readonly Dictionary<int, float> air = new Dictionary<int, float>();
         private static GravityFlip self;
 
-        public static void Install(global::HarmonyLib.Harmony h)
+        public static void Install(Harmony h)
         {
             // patched is static so a second Install never adds the prefix twice
             if (patched) { return; }
@@ -142,10 +142,10 @@ namespace RoundEvents.Events
                 LayerMask.GetMask("Default")).collider != null;
             // returning false skips the game's own Jump while flipped, even when no jump happens
             if (!ceiling && !forceJump) { return false; }
-            Vector2 vv = Util.GetVel(p);
+            Vector2 v = Util.GetVel(p);
             // any upward speed is dropped, then 25 times the jump stat goes downward; vy 3 with
             // jump 1 gives -25
-            Util.SetVel(p, new Vector2(vv.x, Mathf.Min(vv.y, 0f) - 25f * p.data.stats.jump));
+            Util.SetVel(p, new Vector2(v.x, Mathf.Min(v.y, 0f) - 25f * p.data.stats.jump));
             ev.Note("jump", $"p{p.playerID} jumped off the ceiling");
             // the air timer starts again so the extra pull begins low
             ev.air[p.playerID] = 0f;
