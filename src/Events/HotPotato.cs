@@ -175,7 +175,7 @@ namespace RoundEvents.Events
             {
                 // the push falls off in a straight line to 0 at 7 units; at 3.5 it is 12500. only
                 // players Util.Mine holds are pushed
-                Vector2 push = (Vector2)(o.transform.position - p.transform.position);
+                Vector2 push = o.transform.position - p.transform.position;
                 if (push.magnitude < 7f)
                 {
                     o.data.healthHandler.TakeForce(push.normalized * 25000f * (1f - push.magnitude / 7f),
