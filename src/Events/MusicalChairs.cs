@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
+using UnboundLib;
+using UnboundLib.Networking;
 using UnityEngine;
 
 namespace RoundEvents.Events
@@ -75,10 +77,10 @@ namespace RoundEvents.Events
                 xs[i] = to.x;
                 ys[i] = to.y;
             }
-            UnboundLib.NetworkingManager.RPC(typeof(MusicalChairs), nameof(RPCA_Swap), ids, xs, ys);
+            NetworkingManager.RPC(typeof(MusicalChairs), nameof(RPCA_Swap), ids, xs, ys);
         }
 
-        [UnboundLib.Networking.UnboundRPC]
+        [UnboundRPC]
         public static void RPCA_Swap(int[] ids, float[] xs, float[] ys)
         {
             // The RPC can arrive after the event stopped, or on a client where it is not running.
