@@ -12,7 +12,7 @@ namespace RoundEvents.Events
         /// <summary>
         /// currentAmmo is private, so Refill writes it through reflection.
         /// </summary>
-        static readonly FieldInfo current = AccessTools.Field(typeof(GunAmmo), "currentAmmo");
+        static readonly FieldInfo currentAmmo = AccessTools.Field(typeof(GunAmmo), "currentAmmo");
         readonly Dictionary<GunAmmo, (int maxAmmo, float reloadTimeAdd)> saved = new Dictionary<GunAmmo, (int maxAmmo, float reloadTimeAdd)>();
 
         public override string Id { get { return "oneshot"; } }
@@ -23,7 +23,7 @@ namespace RoundEvents.Events
         static void Refill(GunAmmo ammo)
         {
             // Fills to the current maxAmmo and redraws the bullet display to match.
-            current.SetValue(ammo, ammo.maxAmmo);
+            currentAmmo.SetValue(ammo, ammo.maxAmmo);
             ammo.ReDrawTotalBullets();
         }
 
