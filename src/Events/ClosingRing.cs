@@ -32,9 +32,8 @@ namespace RoundEvents.Events
             startRadius = v.height * 16f / 9f * .5f;
             radius = startRadius;
             nextTick = TickEvery;
-            // The haze is drawn just under the line (29998 vs 29999). Its alpha is .25, the value
-            // of TickEvery.
-            haze = MakeLine(new Color(Color.r, Color.g, Color.b, TickEvery), 3.5f, 29998);
+            // The haze is drawn just under the line (29998 vs 29999), at alpha .25.
+            haze = MakeLine(new Color(Color.r, Color.g, Color.b, .25f), 3.5f, 29998);
             line = MakeLine(Color, .55f, 29999);
             Draw();
         }
